@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Microsoft .Xna .Framework .Graphics;
+using Microsoft.Xna.Framework.Graphics;
 
 namespace LibBadTactics
 {
