@@ -71,9 +71,7 @@ namespace LibBadTactics
             if (!DesignMode)
             {
 
-                // Width is read through the property and Height from the field; both hold the same
-                // value.
-                if (BackBufferSize.Width == 0 || backBufferSize.Height == 0)
+                if (backBufferSize.Width == 0 || backBufferSize.Height == 0)
                 {
                     return;
                 }
