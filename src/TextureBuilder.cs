@@ -72,8 +72,7 @@ namespace LibBadTactics
             try
             {
                 Bitmap bmp = (Bitmap)Bitmap.FromFile(FileName);
-                Bitmap _alpha = alph;
-                Bitmap alpha = new Bitmap(_alpha, new Size(bmp.Width, bmp.Height));
+                Bitmap alpha = new Bitmap(alph, new Size(bmp.Width, bmp.Height));
 
                 Texture2D tx = new Texture2D
                 (
