@@ -23,6 +23,12 @@ namespace LibBadTactics
             {
                 components.Dispose();
             }
+            if (disposing && (timer != null))
+            {
+                timer.Dispose();
+                spriteBatch.Dispose();
+                graphicsDevice.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -231,13 +237,14 @@ namespace LibBadTactics
         }
 
         /// <summary>
-        /// Only calls through IDisposable reach this; Control.Dispose() takes the override above
-        /// and leaves the timer and device alone.
+        /// Only calls through IDisposable reach this; it then disposes the control as
+        /// Control.Dispose() does.
         /// </summary>
         void IDisposable.Dispose()
         {
             this.timer.Enabled = false;
             this.graphicsDevice.Dispose();
+            this.Dispose();
         }
 
     }

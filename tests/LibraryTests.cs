@@ -114,18 +114,21 @@ public class LibraryTests
     }
 
     [Fact]
-    public void DisposingThroughIDisposableStopsDraw()
+    public void DisposingThroughIDisposableOrControlStopsDraw()
     {
-        Scoper2DRenderer renderer = new Scoper2DRenderer();
-        int draws = 0;
-        renderer.Draw += t => draws++;
-        Pump(() => draws > 0, 5000);
-        Assert.NotEqual(0, draws);
+        foreach (Action<Scoper2DRenderer> dispose in new Action<Scoper2DRenderer>[] { r => ((IDisposable)r).Dispose(), r => r.Dispose() })
+        {
+            Scoper2DRenderer renderer = new Scoper2DRenderer();
+            int draws = 0;
+            renderer.Draw += t => draws++;
+            Pump(() => draws > 0, 5000);
+            Assert.NotEqual(0, draws);
 
-        ((IDisposable)renderer).Dispose();
-        int drawsAtDispose = draws;
-        Pump(() => false, 300);
-        Assert.Equal(drawsAtDispose, draws);
+            dispose(renderer);
+            int drawsAtDispose = draws;
+            Pump(() => false, 300);
+            Assert.Equal(drawsAtDispose, draws);
+        }
     }
 
     [Fact]
