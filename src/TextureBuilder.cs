@@ -27,34 +27,35 @@ namespace LibBadTactics
         {
             try
             {
-                Bitmap bmp = (Bitmap)Bitmap.FromFile(FileName);
-                Bitmap _alpha = (Bitmap)Bitmap.FromFile(AlphaName);
-                Bitmap alpha = new Bitmap(_alpha, new Size(bmp.Width, bmp.Height));
-
-                Texture2D tx = new Texture2D
-                (
-                    gd,
-                    bmp.Width,
-                    bmp.Height,
-                    1,
-                    Microsoft.Xna.Framework.Graphics.TextureUsage.Linear,
-                    Microsoft.Xna.Framework.Graphics.SurfaceFormat.Color
-                );
-                // Row-major order: pixel (x, y) sits at index y * width + x, which SetData expects
-                // for a single mip level.
-                ColorData[] cd = new ColorData[bmp.Width * bmp.Height];
-                for (int y = 0; y < bmp.Height; y++)
+                using (Bitmap bmp = (Bitmap)Bitmap.FromFile(FileName))
+                using (Bitmap _alpha = (Bitmap)Bitmap.FromFile(AlphaName))
+                using (Bitmap alpha = new Bitmap(_alpha, new Size(bmp.Width, bmp.Height)))
                 {
-                    for (int x = 0; x < bmp.Width; x++)
+                    Texture2D tx = new Texture2D
+                    (
+                        gd,
+                        bmp.Width,
+                        bmp.Height,
+                        1,
+                        Microsoft.Xna.Framework.Graphics.TextureUsage.Linear,
+                        Microsoft.Xna.Framework.Graphics.SurfaceFormat.Color
+                    );
+                    // Row-major order: pixel (x, y) sits at index y * width + x, which SetData expects
+                    // for a single mip level.
+                    ColorData[] cd = new ColorData[bmp.Width * bmp.Height];
+                    for (int y = 0; y < bmp.Height; y++)
                     {
-                        cd[y * bmp.Width + x].A = alpha.GetPixel(x, y).R;
-                        cd[y * bmp.Width + x].R = bmp.GetPixel(x, y).R;
-                        cd[y * bmp.Width + x].G = bmp.GetPixel(x, y).G;
-                        cd[y * bmp.Width + x].B = bmp.GetPixel(x, y).B;
+                        for (int x = 0; x < bmp.Width; x++)
+                        {
+                            cd[y * bmp.Width + x].A = alpha.GetPixel(x, y).R;
+                            cd[y * bmp.Width + x].R = bmp.GetPixel(x, y).R;
+                            cd[y * bmp.Width + x].G = bmp.GetPixel(x, y).G;
+                            cd[y * bmp.Width + x].B = bmp.GetPixel(x, y).B;
+                        }
                     }
+                    tx.SetData<ColorData>(cd);
+                    return tx;
                 }
-                tx.SetData<ColorData>(cd);
-                return tx;
             }
             catch(Exception ex)
             {
@@ -71,31 +72,32 @@ namespace LibBadTactics
         {
             try
             {
-                Bitmap bmp = (Bitmap)Bitmap.FromFile(FileName);
-                Bitmap alpha = new Bitmap(alph, new Size(bmp.Width, bmp.Height));
-
-                Texture2D tx = new Texture2D
-                (
-                    gd,
-                    bmp.Width,
-                    bmp.Height,
-                    1,
-                    Microsoft.Xna.Framework.Graphics.TextureUsage.Linear,
-                    Microsoft.Xna.Framework.Graphics.SurfaceFormat.Color
-                );
-                ColorData[] cd = new ColorData[bmp.Width * bmp.Height];
-                for (int y = 0; y < bmp.Height; y++)
+                using (Bitmap bmp = (Bitmap)Bitmap.FromFile(FileName))
+                using (Bitmap alpha = new Bitmap(alph, new Size(bmp.Width, bmp.Height)))
                 {
-                    for (int x = 0; x < bmp.Width; x++)
+                    Texture2D tx = new Texture2D
+                    (
+                        gd,
+                        bmp.Width,
+                        bmp.Height,
+                        1,
+                        Microsoft.Xna.Framework.Graphics.TextureUsage.Linear,
+                        Microsoft.Xna.Framework.Graphics.SurfaceFormat.Color
+                    );
+                    ColorData[] cd = new ColorData[bmp.Width * bmp.Height];
+                    for (int y = 0; y < bmp.Height; y++)
                     {
-                        cd[y * bmp.Width + x].A = alpha.GetPixel(x, y).R;
-                        cd[y * bmp.Width + x].R = bmp.GetPixel(x, y).R;
-                        cd[y * bmp.Width + x].G = bmp.GetPixel(x, y).G;
-                        cd[y * bmp.Width + x].B = bmp.GetPixel(x, y).B;
+                        for (int x = 0; x < bmp.Width; x++)
+                        {
+                            cd[y * bmp.Width + x].A = alpha.GetPixel(x, y).R;
+                            cd[y * bmp.Width + x].R = bmp.GetPixel(x, y).R;
+                            cd[y * bmp.Width + x].G = bmp.GetPixel(x, y).G;
+                            cd[y * bmp.Width + x].B = bmp.GetPixel(x, y).B;
+                        }
                     }
+                    tx.SetData<ColorData>(cd);
+                    return tx;
                 }
-                tx.SetData<ColorData>(cd);
-                return tx;
             }
             catch (Exception ex)
             {
