@@ -39,8 +39,10 @@ namespace LibBadTactics
         public Scoper2DMap(Scoper2DRenderer sdr, string FileName, int width, int height)
         {
             this.sdr = sdr;
-            Bitmap bmp = (Bitmap)Bitmap.FromFile(FileName);
-            this.CreateTextures(bmp);
+            using (Bitmap bmp = (Bitmap)Bitmap.FromFile(FileName))
+            {
+                this.CreateTextures(bmp);
+            }
             this.width = width;
             this.height = height;
         }
@@ -60,6 +62,7 @@ namespace LibBadTactics
             // Requires the renderer's GraphicsDevice to exist, so sdr must have been built outside
             // design mode.
             detailTexture = TextureBuilder.FromFileWithAlpha(this.sdr.GraphicsDevice, "Terrain/detail.bmp", detailbmp);
+            detailbmp.Dispose();
 
            //sand  
             groundTextures[0] = Microsoft.Xna.Framework.Graphics.Texture2D.FromFile(this.sdr.GraphicsDevice, "Terrain/sand.bmp");
@@ -67,14 +70,17 @@ namespace LibBadTactics
             //gras
             Bitmap grass = this.BuildAlphaMap(bmp, 0, 84);
             groundTextures[1] = this.CreateAlphaTexture("Terrain/grass.bmp", grass);
+            grass.Dispose();
 
             // The three height ranges touch without overlap, and each layer is fully opaque above
             // its range, so higher layers cover lower ones as height rises.
             Bitmap rock = this.BuildAlphaMap(bmp, 85, 170);
             groundTextures[2] = this.CreateAlphaTexture("Terrain/rock.bmp", rock);
+            rock.Dispose();
 
             Bitmap snow = this.BuildAlphaMap(bmp, 171, 255);
             groundTextures[3] = this.CreateAlphaTexture("Terrain/snow.bmp", snow);
+            snow.Dispose();
         }
 
         private Texture2D CreateAlphaTexture(string fileName, Bitmap alpha)
