@@ -160,9 +160,9 @@ namespace LibBadTactics
             // Dieser Aufruf ist für den Windows Form-Designer erforderlich.
             InitializeComponent();
 
-            // DesignMode is not yet set while the constructor runs, so this branch also executes
-            // inside the designer.
-            if (!DesignMode)
+            // DesignMode is not yet set while the constructor runs, so the designer is recognised
+            // by the license manager's usage mode.
+            if (System.ComponentModel.LicenseManager.UsageMode != System.ComponentModel.LicenseUsageMode.Designtime)
             {
                 PresentationParameters pp = new PresentationParameters();
                 int w;
