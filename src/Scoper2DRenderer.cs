@@ -237,13 +237,11 @@ namespace LibBadTactics
         }
 
         /// <summary>
-        /// Only calls through IDisposable reach this; it then disposes the control as
-        /// Control.Dispose() does.
+        /// Only calls through IDisposable reach this; it disposes the control as Control.Dispose()
+        /// does, and the timer and device with it.
         /// </summary>
         void IDisposable.Dispose()
         {
-            this.timer.Enabled = false;
-            this.graphicsDevice.Dispose();
             this.Dispose();
         }
 
